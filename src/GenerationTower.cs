@@ -45,6 +45,14 @@ namespace Weltelio
         private Action<Figure> _onCreatedFigure;
         
         public int Height => _fullHeight;
+
+        private void OnEnable()
+        {
+            if (_autoGenerate)
+            {
+                Generate();
+            }
+        }
         public float HeightObject => _heightFigure;
 
         public void SetHeight(int value)

@@ -65,6 +65,7 @@ namespace Weltelio
         public void SetGenerationTower(GenerationTower value)
         {
             _generationTower = value;
+            _sizeHeightFigures = value.HeightObject;
             // Subscribes on every call, so setting the same tower twice adds each figure twice.
             _generationTower.AddOnAddFigure(OnAddFigure);
         }
