@@ -296,15 +296,6 @@ namespace UnityEngine
             {
                 return map.TryGetValue(obj, out Object mapped) ? mapped : obj;
             }
-            if (value is Array array)
-            {
-                Array copy = Array.CreateInstance(array.GetType().GetElementType(), array.Length);
-                for (int i = 0; i < array.Length; i++)
-                {
-                    copy.SetValue(Remap(array.GetValue(i), map), i);
-                }
-                return copy;
-            }
             if (value is IList list)
             {
                 IList copy = (IList)Activator.CreateInstance(value.GetType());

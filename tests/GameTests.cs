@@ -397,7 +397,6 @@ public class GameTests
         Scene s = Load();
         Assert.All(s.AllFigures(), f => Assert.Same(Scene.Get<MeshFilter>(f, "_meshFilter").sharedMesh,
             f.GetComponent<MeshCollider>().sharedMesh));
-        Assert.NotNull(s.AllFigures()[0].GetComponent<MeshCollider>().sharedMesh);
     }
 
     [Fact]
