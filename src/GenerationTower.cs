@@ -46,6 +46,8 @@ namespace Weltelio
         
         public int Height => _fullHeight;
 
+        public float HeightObject => _heightFigure;
+
         private void OnEnable()
         {
             if (_autoGenerate)
@@ -53,7 +55,6 @@ namespace Weltelio
                 Generate();
             }
         }
-        public float HeightObject => _heightFigure;
 
         public void SetHeight(int value)
         {
