@@ -45,7 +45,6 @@ namespace Weltelio
         private Action<Figure> _onCreatedFigure;
         
         public int Height => _fullHeight;
-
         public float HeightObject => _heightFigure;
 
         private void OnEnable()
