@@ -122,7 +122,7 @@ namespace Weltelio
 
                 // Faces each figure toward the tower axis at its own height, so it points inward
                 // without tilting.
-                Vector3 lookPosition = Vector3.zero;
+                Vector3 lookPosition = _parent.position;
                 lookPosition.y = figureTransform.position.y;
                 figure.transform.LookAt(lookPosition);
                 
@@ -202,7 +202,7 @@ namespace Weltelio
                     _cylinderPlatform.localScale = new Vector3(value, _cylinderPlatform.localScale.y, value);
                     value -= _radiusFigure * 6;
                     _cylinderPlatformColliderDestroyerFigures.localScale = new Vector3(
-                        value, _cylinderPlatform.localScale.y, value);
+                        value, _cylinderPlatformColliderDestroyerFigures.localScale.y, value);
                 }
                 
                 CreateLevel(i, _currentFigureCountInRow);
