@@ -111,7 +111,7 @@ namespace Weltelio
             
             for (int i = 0; i < objectCountInLevel; i++)
             {
-                Vector3 position = GetRandomPositionByCircle(i, _radius, objectCountInLevel, y, plusAngleByLevel);
+                Vector3 position = GetPositionByCircle(i, _radius, objectCountInLevel, y, plusAngleByLevel);
 
                 int randomIndex = Random.Range(0, _figurePrefabs.Count);
                 Figure figure = Instantiate(_figurePrefabs[randomIndex], _parent);
@@ -231,7 +231,7 @@ namespace Weltelio
             }
         }
         
-        private Vector3 GetRandomPositionByCircle(int index, float radius, int objectCount, float y, float plusAngleByLevel)
+        private Vector3 GetPositionByCircle(int index, float radius, int objectCount, float y, float plusAngleByLevel)
         {
             // Spreads figures evenly round the ring; objectCount must be above zero or the angle
             // divides by zero.
