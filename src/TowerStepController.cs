@@ -229,34 +229,32 @@ namespace Weltelio
             SetPlaneBaseY(firstFloorY);
             _leftFigures = 0;
             
-            foreach (Figure figureInSteep in _figures)
+            foreach (Figure figure in _figures)
             {
-                if (figureInSteep == null)
+                if (figure == null)
                 {
                     continue;
                 }
                 
-                if (figureInSteep.IsLeft)
+                if (figure.IsLeft)
                 {
                     continue;
                 }
                 
                 // Figures below this step's base are deactivated with the disabled material and
                 // mass so they cannot be played yet.
-                if ((int)Mathf.Round(figureInSteep.transform.position.y) < firstFloorY)
+                if ((int)Mathf.Round(figure.transform.position.y) < firstFloorY)
                 {
-                    figureInSteep.SetActiveState(false, _disableMaterial, _disableMassFigure);
+                    figure.SetActiveState(false, _disableMaterial, _disableMassFigure);
                     continue;
                 }
                 
-                Vector3 position = figureInSteep.transform.position;
-                figureInSteep.transform.position = position;
-                figureInSteep.SetActiveState(true, null, 0);
+                figure.SetActiveState(true, null, 0);
 
                 // Removing first keeps one subscription per figure when a figure stays active
                 // across several steps.
-                figureInSteep.RemoveOnLeft(FigureOnLeft);
-                figureInSteep.AddOnLeft(FigureOnLeft);
+                figure.RemoveOnLeft(FigureOnLeft);
+                figure.AddOnLeft(FigureOnLeft);
                 _leftFigures++;
             }
 
@@ -281,15 +279,15 @@ namespace Weltelio
         {
             _leftFigures--;
             
-            int floor5 = GetStartAmountFiguresOnFirstFloor();
-            int floor4 = GetAmountFiguresOnRelativeFloor(3);
-            int floor3 = GetAmountFiguresOnRelativeFloor(2);
-            int floor2 = GetAmountFiguresOnRelativeFloor(1);
+            int startFloor0 = GetStartAmountFiguresOnFirstFloor();
+            int floor3 = GetAmountFiguresOnRelativeFloor(3);
+            int floor2 = GetAmountFiguresOnRelativeFloor(2);
+            int floor1 = GetAmountFiguresOnRelativeFloor(1);
             
             // Advances when relative floor 3 is empty, floor 2 holds under half and floor 1 under
             // three quarters of the starting floor-0 count; e.g. a start of 12 needs floor 2 under
             // 6 and floor 1 under 9.
-            if (floor4 == 0 && floor3 < floor5 * 2f / 4f && floor2 < floor5 * 3f / 4f)
+            if (floor3 == 0 && floor2 < startFloor0 * 2f / 4f && floor1 < startFloor0 * 3f / 4f)
             {
                 // Unsubscribes at once so further releases cannot set the flag again before the
                 // next step subscribes.
@@ -318,7 +316,7 @@ namespace Weltelio
 
         public bool IsMovedCamera => _isMovedCamera;
 
-        private IEnumerator MoveTargetPositionCameraOnPositionSelectLevel(Vector3 currentPosition, Action callback)
+        private IEnumerator MoveTargetPositionCameraOnPositionSelectLevel(Vector3 targetPosition, Action callback)
         {
             // Stops the step polling while the camera moves; StepToActive starts it again once the
             // target is reached.
@@ -330,9 +328,9 @@ namespace Weltelio
             _isMovedCamera = true;
             // Moves a fixed 1 / setting units per frame, so the pace follows frame rate; the loop
             // ends only on reaching the exact target point.
-            while (Vector3.Distance(_cameraController.Target.position, currentPosition) > float.Epsilon)
+            while (Vector3.Distance(_cameraController.Target.position, targetPosition) > float.Epsilon)
             {
-                _cameraController.Target.position = Vector3.MoveTowards(_cameraController.Target.position, currentPosition,
+                _cameraController.Target.position = Vector3.MoveTowards(_cameraController.Target.position, targetPosition,
                     1 / _moveSpeedTargetPositionCameraForSeconds);
                 yield return null;
             }
