@@ -312,7 +312,7 @@ namespace Weltelio
 	        // calculate height Difference 
 	        float height = targetDir.y;
 	        // this is the tricky bit ... ;) 
-	        float angle = angleInDegrees * Mathf.PI / 180f;
+	        float angle = angleInDegrees * Mathf.Deg2Rad;
 	        // Speed that puts a projectile through the target at the given angle: v^2 = g*d^2 /
 	        // (2*cos^2(a)*(h - d*tan(a))). With g negative and the target below the line of aim,
 	        // the ratio is positive; Abs guards the other case, which then gives no exact hit. A
@@ -327,7 +327,7 @@ namespace Weltelio
 	        bool result = false;
 	        Vector3 point = Vector3.zero;
 
-	        Ray ray = GetWorldPointByClickCamera();
+	        Ray ray = GetRayByClickCamera();
 
 	        if (Physics.Raycast(ray, out RaycastHit hit, Mathf.Infinity, _layerMask))
 	        {
@@ -338,7 +338,7 @@ namespace Weltelio
 	        return (result, point);
         }
 
-        private Ray GetWorldPointByClickCamera()
+        private Ray GetRayByClickCamera()
         {
 	       return _camera.ScreenPointToRay(Input.mousePosition);
         }
