@@ -2,10 +2,6 @@ using UnityEngine;
 
 namespace Weltelio
 {
-    /// <summary>
-    /// Holds the skybox material and fog colour as one settable pair; it only exposes them and
-    /// applies nothing itself.
-    /// </summary>
     public class SetMeshColliderFromMeshFilter : MonoBehaviour
     {
         [SerializeField] private MeshCollider _meshCollider;

@@ -2,6 +2,10 @@ using UnityEngine;
 
 namespace Weltelio
 {
+    /// <summary>
+    /// Holds the skybox material and fog colour as one settable pair; it only exposes them and
+    /// applies nothing itself.
+    /// </summary>
     public class SkyBoxAndFog : MonoBehaviour
     {
         [SerializeField] private Material _skyBox;
